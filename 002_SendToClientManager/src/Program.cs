@@ -3,6 +3,8 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 
+[assembly: log4net.Config.XmlConfigurator]
+
 namespace SendToClientManager
 {
     static class Program
@@ -18,7 +20,7 @@ namespace SendToClientManager
             log.Info("Starting SendToClientManager.exe");
             // Session ids are compared, so instances in other users' sessions do not block this
             // one.
-            if (Utils.IsRunningInCurrentSession("SendToClientManager.exe"))
+            if (Utils.IsRunningInCurrentSession("SendToClientManager"))
             {
                 log.Debug("SendToClientManager.exe already started - quitting...");
                 return;

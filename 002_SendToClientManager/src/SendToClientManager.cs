@@ -166,8 +166,8 @@ namespace SendToClientManager
         internal static void RemoveHKCUKeys()
         {
             // Removes the SendToClient entry from the context menus for files (*) and for folders.
-            const string dir1 = @"\Software\Classes\*\shell";
-            const string dir2 = @"\Software\Classes\Directory\shell";
+            const string dir1 = @"Software\Classes\*\shell";
+            const string dir2 = @"Software\Classes\Directory\shell";
             Utils.RegDeleteKey(Registry.CurrentUser, dir1, "SendToClient");
             Utils.RegDeleteKey(Registry.CurrentUser, dir2, "SendToClient");
         }

@@ -8,14 +8,14 @@ namespace SendToClientManager
     class Utils
     {
         /// <summary>
-        /// Check if given process name is running in current session
+        /// Check if given process name is running in current session, the calling process aside
         /// </summary>
         internal static bool IsRunningInCurrentSession(string processName)
         {
             // Session ids are compared, so copies running in other users' sessions are ignored.
             foreach (Process process in Process.GetProcessesByName(processName))
             {
-                if (process.SessionId == Process.GetCurrentProcess().SessionId)
+                if (process.Id != Process.GetCurrentProcess().Id && process.SessionId == Process.GetCurrentProcess().SessionId)
                 {
                     return true;
                 }
