@@ -12,6 +12,16 @@ namespace Tests
 {
     public class SendToClientManagerTests
     {
+        // A process is named after its executable file, once the started process has loaded it.
+        internal static Process StartProcessNamed(string name)
+        {
+            string other = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName, name);
+            File.Copy("/bin/sleep", other);
+            Process process = Process.Start(other, "30");
+            System.Threading.SpinWait.SpinUntil(() => Process.GetProcessesByName(name).Any(started => started.Id == process.Id), 5000);
+            return process;
+        }
+
         [Fact]
         public void ListLineNeedsOneSeparatorAKnownDestinationAndAnExistingPath()
         {
@@ -82,10 +92,7 @@ namespace Tests
         {
             Assert.False(Utils.IsRunningInCurrentSession(Process.GetCurrentProcess().ProcessName));
 
-            // A process is named after its executable file.
-            string other = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName, "SendToClientManager");
-            File.Copy("/bin/sleep", other);
-            using (Process process = Process.Start(other, "30"))
+            using (Process process = StartProcessNamed("SendToClientManager"))
             {
                 try
                 {

@@ -60,6 +60,33 @@ namespace Tests
         }
 
         [Fact]
+        public void SendWaitsWhileTheManagerHoldsTheListAndThenQueuesTheLine()
+        {
+            string file = Path.GetTempFileName();
+            Directory.CreateDirectory(Sender.sessionFolderPath);
+            // A running manager, so that Send starts none.
+            using (Process manager = SendToClientManagerTests.StartProcessNamed("SendToClientManager"))
+            {
+                try
+                {
+                    Thread send = new Thread(() => Sender.Send("Download", file));
+                    // Held as the manager holds it while it copies.
+                    using (new FileStream(Sender.downloadListFilePath, FileMode.Create, FileAccess.Write, FileShare.None))
+                    {
+                        send.Start();
+                        Thread.Sleep(1500);
+                    }
+                    send.Join();
+                }
+                finally
+                {
+                    manager.Kill();
+                }
+            }
+            Assert.Equal(new[] { "Download|" + file }, File.ReadAllLines(Sender.downloadListFilePath));
+        }
+
+        [Fact]
         public void UnknownOrWronglyCasedDestinationQueuesNothing()
         {
             File.Delete(Sender.downloadListFilePath);

@@ -30,9 +30,14 @@ namespace SendToClient
                 return;
             }
 
-            SendToClient.Send(args[0], args[1]);
-
-            mutex.ReleaseMutex();
+            try
+            {
+                SendToClient.Send(args[0], args[1]);
+            }
+            finally
+            {
+                mutex.ReleaseMutex();
+            }
         }
     }
 
@@ -55,20 +60,30 @@ namespace SendToClient
             {
                 Directory.CreateDirectory(sessionFolderPath);
             }
-            try
+            while (true)
             {
-                // Each call appends one line, for example "Desktop|a.txt". If the file cannot be
-                // opened, the error is printed and the manager is still started.
-                using (FileStream stream = new FileStream(downloadListFilePath, FileMode.Append, FileAccess.Write, FileShare.None))
+                try
                 {
-                    StreamWriter write = new StreamWriter(stream);
-                    write.WriteLine(param + "|" + filesToSend);
-                    write.Close();
+                    // Each call appends one line, for example "Desktop|a.txt". While the manager holds
+                    // the list open (a sharing violation), it tries again each second; if the file
+                    // cannot be opened for another reason, the error is printed and the manager is
+                    // still started.
+                    using (FileStream stream = new FileStream(downloadListFilePath, FileMode.Append, FileAccess.Write, FileShare.None))
+                    {
+                        StreamWriter write = new StreamWriter(stream);
+                        write.WriteLine(param + "|" + filesToSend);
+                        write.Close();
+                    }
+                    break;
+                } catch (IOException e) when (e.HResult == unchecked((int)0x80070020))
+                {
+                    Thread.Sleep(1000);
+                } catch (Exception e)
+                {
+                    Console.WriteLine("An error occured while writing to download list file");
+                    Console.WriteLine(e);
+                    break;
                 }
-            } catch (Exception e)
-            {
-                Console.WriteLine("An error occured while writing to download list file");
-                Console.WriteLine(e);
             }
             
 

@@ -66,25 +66,25 @@ namespace SendToClientManager
 
             try
             {
-                // FileShare.None keeps other processes from opening the list while its lines are
-                // processed.
-                using (FileStream fileStream = new FileStream(dlFilePath, FileMode.Open, FileAccess.Read, FileShare.None))
+                // FileShare.Delete keeps other processes from opening the list while its lines are
+                // processed, until it is deleted, so no line can be added after the last one is read.
+                using (FileStream fileStream = new FileStream(dlFilePath, FileMode.Open, FileAccess.Read, FileShare.Delete))
                 {
                     StreamReader streamReader = new StreamReader(fileStream);
                     string line;
                     // The per-line share is rounded once, so the bar rarely ends on exactly 100.
                     // Seven lines give 14 each, 98 in total. Math.Round rounds 12.5 to even, so
                     // eight lines give 12 each, 96 in total.
-                    int purcentProgressPerLine = (int)Math.Round((double)((1.0 / totalLine) * 100));
+                    int purcentProgressPerLine = (int)Math.Round((double)((1.0 / Math.Max(totalLine, 1)) * 100));
                     while ((line = streamReader.ReadLine()) != null)
                     {
                         ProcessDownloadListLine(line, purcentProgressPerLine);
                     }
-                    streamReader.Close();
 
                     log.Debug("Deleting downloadlist.txt");
                     // Skipped if opening or reading the list throws, so the file stays in place.
                     File.Delete(dlFilePath);
+                    streamReader.Close();
                 }
             }
             catch (Exception ex)
@@ -92,7 +92,7 @@ namespace SendToClientManager
                 log.Error("An error occured while copying file.");
                 log.Error(ex);
             } finally {
-                this.Close();
+                this.Invoke(new MethodInvoker(this.Close));
             }
         }
         

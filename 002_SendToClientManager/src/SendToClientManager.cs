@@ -111,19 +111,20 @@ namespace SendToClientManager
         internal static string GetCustomFolderPath()
         {
             string path = "";
-            FolderBrowserDialog selectDest = new FolderBrowserDialog
+            using (FolderBrowserDialog selectDest = new FolderBrowserDialog
             {
                 ShowNewFolderButton = true,
                 SelectedPath = @"\\tsclient\"
-            };
-
-            Form f = new Form() { TopMost = true };
-            f.BringToFront();
-
-            // Cancelling returns "", and DoWork then discards the whole list.
-            if (selectDest.ShowDialog(f) == DialogResult.OK)
+            })
+            using (Form f = new Form() { TopMost = true })
             {
-                path = selectDest.SelectedPath;
+                f.BringToFront();
+
+                // Cancelling returns "", and DoWork then discards the whole list.
+                if (selectDest.ShowDialog(f) == DialogResult.OK)
+                {
+                    path = selectDest.SelectedPath;
+                }
             }
 
             return path;
