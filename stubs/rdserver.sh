@@ -9,7 +9,7 @@ set -e
 root=$(cd "$(dirname "$0")/.." && pwd)
 mkdir -p "$1/client/WebFile" "$1/client/Desktop" "$1/client/Documents" "$1/wsession"
 cd "$1/wsession"
-cp -r "$root"/001_SendToClient/bin/Debug/net48/. "$root"/002_SendToClientManager/bin/Debug/net48/. .
+cp -r "$root"/SendToClient/bin/Debug/net48/. "$root"/SendToClientManager/bin/Debug/net48/. .
 chmod +x SendToClient.exe SendToClientManager.exe
 # SendToClient hands the manager the working directory C:\wsession, which Mono makes C:/wsession.
 ln -sfn .. 'C:'
