@@ -41,20 +41,20 @@ namespace SendToClientManager
         {
             log.Debug("Waiting for list to finish creating!");
             long currentLengthList = new FileInfo(downloadListFilePath).Length;
-            bool whileBool = true;
+            bool isListChanging = true;
 
             try
             {
-                while (whileBool)
+                while (isListChanging)
                 {
                     //1sec attente loop
                     Thread.Sleep(1 * 1000);
 
-                    long pastLengthList = new FileInfo(downloadListFilePath).Length;
-                    if (pastLengthList == currentLengthList)
-                        whileBool = false;
+                    long newLengthList = new FileInfo(downloadListFilePath).Length;
+                    if (newLengthList == currentLengthList)
+                        isListChanging = false;
                     else
-                        currentLengthList = pastLengthList;
+                        currentLengthList = newLengthList;
                 }
             }
             catch (Exception ex)
