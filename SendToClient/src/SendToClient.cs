@@ -105,8 +105,7 @@ namespace SendToClient
 
         internal static bool IsRunningInCurrentSession(string processName)
         {
-            Process[] ProcessArray = Process.GetProcessesByName(processName);
-            foreach (Process existingProcess in ProcessArray)
+            foreach (Process existingProcess in Process.GetProcessesByName(processName))
             {
                 // Process names are matched across all sessions, so only a manager in this session
                 // counts.

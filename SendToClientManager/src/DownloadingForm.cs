@@ -75,7 +75,7 @@ namespace SendToClientManager
                     // The per-line share is rounded once, so the bar rarely ends on exactly 100.
                     // Seven lines give 14 each, 98 in total. Math.Round rounds 12.5 to even, so
                     // eight lines give 12 each, 96 in total.
-                    int purcentProgressPerLine = (int)Math.Round((double)((1.0 / Math.Max(totalLine, 1)) * 100));
+                    int purcentProgressPerLine = (int)Math.Round((1.0 / Math.Max(totalLine, 1)) * 100);
                     while ((line = streamReader.ReadLine()) != null)
                     {
                         ProcessDownloadListLine(line, purcentProgressPerLine);
